@@ -494,8 +494,9 @@ namespace DalleRex.Export
 					objI.OutputPath = m_strDefaultExportPath;
 			}
 
-			// The selection is read before DataSource is rebound, because rebinding resets it.
-			string strSavedExportName = cmbNative.SelectedValue as string;
+			// The selection is read before DataSource is rebound, because rebinding resets it. With
+			// nothing selected yet, the saved format is selected.
+			string strSavedExportName = (cmbNative.SelectedValue as string) ?? objFile.GetString("Export", "format", null);
 			cmbNative.ValueMember = "FormatID";
 			cmbNative.DisplayMember= "DisplayName";
 			cmbNative.DataSource = arFiles;
