@@ -351,6 +351,8 @@ namespace DalleRex.Export
 								{
 									//ask the plugin to auto export
 									m_objAutoExportInterface.m_objFileFormatPlugIn.FileActionProperty = FileAction.AutoExportAddRemValue;
+									m_objAutoExportInterface.m_objFileFormatPlugIn.OutputPath = m_objAutoExportInterface.Path;
+									m_objAutoExportInterface.m_objFileFormatPlugIn.TextEncoding = m_objAutoExportInterface.TextEncoding;
 									m_objAutoExportInterface.m_objFileFormatPlugIn.ExportAll(m_objDataBase.RootPWObject, m_objAutoExportInterface as IPlugBI);
 								}
 

@@ -77,15 +77,11 @@ namespace DalleRex.DataBaseLibrary
 		}
 
 		/// <summary>
-		/// The saved config of that type of the object's site, or null.
+		/// The saved config of that type of the object's site (its logger when it lies in none), or null.
 		/// </summary>
 		public LoggerConfig GetConfigData(PWObject objPWObject, Type objType)
 		{
-			PWObject objSite = GetAssociatedSite(objPWObject);
-			if (objSite == null)
-			{
-				return null;
-			}
+			PWObject objSite = GetAssociatedSite(objPWObject) ?? objPWObject.Parent;
 			LoggerConfig objConfig = (LoggerConfig)Activator.CreateInstance(objType, objSite.Name);
 			objConfig.FileName = ConfigFileName(objSite.Name, false);
 			return objConfig.Load() ? objConfig : null;

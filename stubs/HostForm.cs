@@ -111,7 +111,7 @@ namespace DalleRex.Host
 		/// <summary>
 		/// Four new readings for a channel or event collection, one interval apart after its last one.
 		/// </summary>
-		public void AddNewData(PWObject objPWObject)
+		public LoggingFunction AddNewData(PWObject objPWObject)
 		{
 			LoggingFunction objExisting = objPWObject.LoggingFunction;
 			LoggingFunction objNewData = new LoggingFunction();
@@ -122,6 +122,7 @@ namespace DalleRex.Host
 				objNewData.Readings.Add(objExisting.DataFinish.AddTicks(objExisting.DataInterval.Ticks * i), dblValue + i);
 			}
 			DataBase.AddData(objPWObject, objNewData);
+			return objNewData;
 		}
 
 		public void RebuildDatabase()

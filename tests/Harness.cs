@@ -5,7 +5,10 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using DalleRex.Example;
+using DalleRex.CommonData;
+using DalleRex.Export;
 using DalleRex.Host;
+using Valmebex.Utilities;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -74,12 +77,13 @@ namespace DalleRex.Tests
 
 	/// <summary>
 	/// While it lives, closes each modal window that opens on this thread with the next answer (OK when none are
-	/// left), after keeping its message and letting Inspect look at it.
+	/// left), after keeping its message and letting Inspect look at it; disposes them at its end.
 	/// </summary>
 	public class ModalAnswers : IDisposable
 	{
 		public readonly List<string> Texts = new List<string>();
 		public Action<Form> Inspect;
+		private List<Form> m_lstAnswered = new List<Form>();
 		private Queue<DialogResult> m_quAnswers;
 		private System.Windows.Forms.Timer m_tmrCheck = new System.Windows.Forms.Timer();
 
@@ -100,6 +104,7 @@ namespace DalleRex.Tests
 							Inspect(frmI);
 						}
 						frmI.DialogResult = (m_quAnswers.Count > 0) ? m_quAnswers.Dequeue() : DialogResult.OK;
+						m_lstAnswered.Add(frmI);
 						return;
 					}
 				}
@@ -110,6 +115,7 @@ namespace DalleRex.Tests
 		public void Dispose()
 		{
 			m_tmrCheck.Dispose();
+			m_lstAnswered.ForEach(delegate(Form frmI) { frmI.Dispose(); });
 		}
 	}
 }
@@ -123,7 +129,7 @@ namespace DalleRex.Tests
 	{
 		protected HostForm m_objHost = Harness.StartHost();
 
-		protected DalleRex.CommonData.PWObject Find(string strName, DalleRex.CommonData.ObjectType enType)
+		protected PWObject Find(string strName, ObjectType enType)
 		{
 			return m_objHost.DataBase.FindObject(strName, enType, null, true);
 		}
@@ -146,6 +152,37 @@ namespace DalleRex.Tests
 		{
 			m_objHost.Close();
 			m_objHost.Dispose();
+		}
+	}
+
+	/// <summary>
+	/// A host test of the automatic exporter.
+	/// </summary>
+	public abstract class AutoExportTest : HostTest
+	{
+		protected AutoExportInterface Auto
+		{
+			get { return (AutoExportInterface)m_objHost.PlugIns[1]; }
+		}
+
+		/// <summary>
+		/// Auto export on, in that format and folder, of those objects, saved as the dialog's OK does.
+		/// </summary>
+		protected void Track(string strFormat, string strPath, params PWObject[] arrObjects)
+		{
+			Auto.Format = strFormat;
+			Auto.Path = strPath;
+			Auto.Enabled = true;
+			foreach (PWObject objPWObject in arrObjects)
+			{
+				Auto.AddItem(objPWObject);
+			}
+			Auto.SaveSettings();
+		}
+
+		protected ConfigFile DatabaseSettings()
+		{
+			return new ConfigFile(m_objHost.DataBase.DataBaseLocation);
 		}
 	}
 }
