@@ -225,6 +225,7 @@ namespace DalleRex.Host
 				{
 					m_sbrStatus.Panels.Remove(objPanel);
 				}
+				m_sbrStatus.Invalidate();
 			};
 			if (enFlags == PlugInFormFlags.Modal)
 			{

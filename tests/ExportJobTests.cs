@@ -47,6 +47,10 @@ namespace DalleRex.Tests
 			Assert.False(btnExport.Enabled);
 			StatusBar sbrStatus = Harness.Find<StatusBar>(m_objHost, "sbrStatus");
 			Assert.Equal("Drag objects from the database onto the list to export them.", sbrStatus.Panels[1].Text);
+			frmExport.AddItem(Find("Level 3", ObjectType.ChannelFile));
+			Assert.True(btnExport.Enabled);
+			frmExport.Close();
+			Assert.Equal(1, sbrStatus.Panels.Count);
 		}
 
 		[Fact]
