@@ -50,9 +50,22 @@ namespace DalleRex.Host
 			m_sbrStatus.Panels.Add("Ready").AutoSize = StatusBarPanelAutoSize.Contents;
 
 			ToolStripMenuItem mnuDatabase = new ToolStripMenuItem("Database");
-			mnuDatabase.DropDownItems.Add("New Data", null, delegate { AddNewData(SelectedObject); });
+			mnuDatabase.DropDownItems.Add("New Data", null, delegate
+			{
+				if (SelectedObject != null && SelectedObject.LoggingFunction != null)
+				{
+					AddNewData(SelectedObject);
+				}
+			});
 			mnuDatabase.DropDownItems.Add("Rename", null, delegate { m_tvwDatabase.SelectedNode.BeginEdit(); });
-			mnuDatabase.DropDownItems.Add("Remove", null, delegate { DataBase.Remove(SelectedObject); ShowDatabase(); });
+			mnuDatabase.DropDownItems.Add("Remove", null, delegate
+			{
+				if (SelectedObject != null && SelectedObject.Parent != null)
+				{
+					DataBase.Remove(SelectedObject);
+					ShowDatabase();
+				}
+			});
 			mnuDatabase.DropDownItems.Add("Rebuild", null, delegate { RebuildDatabase(); });
 			m_mnuMain.Items.Add(mnuDatabase);
 
@@ -62,10 +75,9 @@ namespace DalleRex.Host
 			MainMenuStrip = m_mnuMain;
 		}
 
-		public PWObject SelectedObject
+		private PWObject SelectedObject
 		{
 			get { return (m_tvwDatabase.SelectedNode != null) ? (PWObject)m_tvwDatabase.SelectedNode.Tag : null; }
-			set { m_tvwDatabase.SelectedNode = FindNode(m_tvwDatabase.Nodes, value); }
 		}
 
 		#region Start and exit
@@ -181,19 +193,6 @@ namespace DalleRex.Host
 				objNode.Nodes.Add(MakeNode(objChild));
 			}
 			return objNode;
-		}
-
-		private static TreeNode FindNode(TreeNodeCollection objNodes, PWObject objPWObject)
-		{
-			foreach (TreeNode objNode in objNodes)
-			{
-				TreeNode objFound = (objNode.Tag == objPWObject) ? objNode : FindNode(objNode.Nodes, objPWObject);
-				if (objFound != null)
-				{
-					return objFound;
-				}
-			}
-			return null;
 		}
 		#endregion
 
