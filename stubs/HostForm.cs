@@ -57,7 +57,14 @@ namespace DalleRex.Host
 					AddNewData(SelectedObject);
 				}
 			});
-			mnuDatabase.DropDownItems.Add("Rename", null, delegate { m_tvwDatabase.SelectedNode.BeginEdit(); });
+			mnuDatabase.DropDownItems.Add("Rename", null, delegate
+			{
+				TreeNode objNode = m_tvwDatabase.SelectedNode;
+				if (objNode != null)
+				{
+					BeginInvoke(new MethodInvoker(objNode.BeginEdit));
+				}
+			});
 			mnuDatabase.DropDownItems.Add("Remove", null, delegate
 			{
 				if (SelectedObject != null && SelectedObject.Parent != null)
