@@ -251,9 +251,13 @@ namespace DalleRex.Export
 
                 m_objProgressStatusBarPanel.Text = resourceManager.GetString("srDragDropAutoExport");
                 // Width is the measured localised text plus 4 pixels, e.g. 120 px of text gives
-                // 124.
-                m_objProgressStatusBarPanel.Width = (int)m_objStatusBar.CreateGraphics().MeasureString(m_objProgressStatusBarPanel.Text,
-                    m_objStatusBar.Font).Width + 4;
+                // 124. The status bar and its Graphics serve only to measure, and are released.
+                using (Graphics objGraphics = m_objStatusBar.CreateGraphics())
+                {
+                    m_objProgressStatusBarPanel.Width = (int)objGraphics.MeasureString(m_objProgressStatusBarPanel.Text,
+                        m_objStatusBar.Font).Width + 4;
+                }
+                m_objStatusBar.Dispose();
 
                 return new PWStatusBarPanel[] { m_objProgressStatusBarPanel};
             }
@@ -319,12 +323,16 @@ namespace DalleRex.Export
 					}
 					if (blnContinue)
 					{
-						// The list is replaced, not merged, and keeps the grid's order.
-						m_objAutoExportInterface.AutoExportObjects.Clear();
-						foreach (PWObject objPWObject in this.samRange.Items)
+						// The list is replaced, not merged, and keeps the grid's order, under the
+						// lock that the export worker takes while it reads the list.
+						lock (m_objAutoExportInterface)
 						{
-							m_objAutoExportInterface.AddItem(objPWObject);
-						}							
+							m_objAutoExportInterface.AutoExportObjects.Clear();
+							foreach (PWObject objPWObject in this.samRange.Items)
+							{
+								m_objAutoExportInterface.AddItem(objPWObject);
+							}
+						}
 
 						m_objAutoExportInterface.Path	  = this.txtPath.Text;
 						m_objAutoExportInterface.Format	  = (this.cmbNative.SelectedItem as IPlugInFileFormat).FormatID;
@@ -433,7 +441,10 @@ namespace DalleRex.Export
 				}
 				if (result == DialogResult.Yes) 
 				{
-					m_objAutoExportInterface.AutoExportObjects.Clear();
+					lock (m_objAutoExportInterface)
+					{
+						m_objAutoExportInterface.AutoExportObjects.Clear();
+					}
 					m_objAutoExportInterface.Enabled = this.chkEnabled.Checked;
 					m_objAutoExportInterface.SaveSettings();
 				}
@@ -657,13 +668,12 @@ namespace DalleRex.Export
 		}
 
 		/// <summary>
-		/// Returns the object only when its type flags contain every bit of the requested type,
-		/// otherwise null.
+		/// Returns the object when its type is one of the requested type flags, otherwise null.
 		/// </summary>
 		private PWObject HasData(PWObject a_objPWObject, object a_eObjectType)
 		{
 			ObjectType objObjectType = (ObjectType)a_eObjectType;
-			if ((a_objPWObject.DataObjectType & objObjectType) != objObjectType)
+			if ((a_objPWObject.DataObjectType & objObjectType) == 0)
 			{
 				return null;
 			}
@@ -705,7 +715,7 @@ namespace DalleRex.Export
                 else 
                     objExportPlugIn.OutputPath = m_objAutoExportInterface.Path;
             }
-            CheckAutoExportOn(Enabled);
+            CheckAutoExportOn(m_objAutoExportInterface.Enabled);
             // CheckedChanged fires only if the value changes, which updates the dependent
             // controls.
             chkEnabled.Checked = m_objAutoExportInterface.Enabled;

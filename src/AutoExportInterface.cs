@@ -431,7 +431,7 @@ namespace DalleRex.Export
             {
                 if (m_blnEnabled)
                 {
-                    if (m_objFileFormatPlugIn.CanExportAll)
+                    if ((m_objFileFormatPlugIn != null) && m_objFileFormatPlugIn.CanExportAll)
                     {
                         lock (this)
                         {
@@ -444,17 +444,22 @@ namespace DalleRex.Export
                             {
                                 string strOutputPathOld = m_objFileFormatPlugIn.OutputPath;
                                 // Swap in the auto-export folder for this export only and put the
-                                // previous OutputPath back afterwards. An exception from
-                                // ExportObject skips the restore.
+                                // previous OutputPath back afterwards, even when ExportObject throws.
                                 m_objFileFormatPlugIn.OutputPath = Path;
 
-                                if (!Directory.Exists(m_objFileFormatPlugIn.OutputPath))
+                                try
                                 {
-                                    Directory.CreateDirectory(m_objFileFormatPlugIn.OutputPath);
-                                }
+                                    if (!Directory.Exists(m_objFileFormatPlugIn.OutputPath))
+                                    {
+                                        Directory.CreateDirectory(m_objFileFormatPlugIn.OutputPath);
+                                    }
 
-                                m_objFileFormatPlugIn.ExportObject(objPWObject, this);
-                                m_objFileFormatPlugIn.OutputPath = strOutputPathOld;
+                                    m_objFileFormatPlugIn.ExportObject(objPWObject, this);
+                                }
+                                finally
+                                {
+                                    m_objFileFormatPlugIn.OutputPath = strOutputPathOld;
+                                }
                             }
                             else
                             {
@@ -513,6 +518,7 @@ namespace DalleRex.Export
                     (e.Update == true) ? FileAction.ExportMultipleObjects : FileAction.ExportSingleObject) &&
                     !DataBase.Initialising)
 				{
+					FileAction enFileAction;
 					if (e.Update)
 					{
 						// Relies on the numeric order of ObjectType: parents whose type falls
@@ -521,22 +527,21 @@ namespace DalleRex.Export
 						if ((e.PWObject.Parent.DataObjectType >= ObjectType.SpreadSheetFolder) &&
 							(e.PWObject.Parent.DataObjectType <= ObjectType.LoggerFile))
 						{
-							m_objFileFormatPlugIn.FileActionProperty = FileAction.RenameExportSingleObject;
+							enFileAction = FileAction.RenameExportSingleObject;
 						}
 						else
 						{
-							m_objFileFormatPlugIn.FileActionProperty = FileAction.ExportNewData;
+							enFileAction = FileAction.ExportNewData;
 						}
 					}
 					else
 					{
-						m_objFileFormatPlugIn.FileActionProperty = FileAction.ExportNewData;
+						enFileAction = FileAction.ExportNewData;
 					}
 
-					// The export itself runs on the worker thread. Only the FileAction is set
-					// here, on the shared plug-in, so a later event can change it before the
-					// queued item is processed.
-					queueExport.Put(e);
+					// The export itself runs on the worker thread. The FileAction is queued with
+					// the item and set on the shared plug-in only when the item is processed.
+					queueExport.Put(new object[] { e, enFileAction });
 				}
 			}
 		}
@@ -621,9 +626,19 @@ namespace DalleRex.Export
 
 		public void StartExport(Object data)
 		{
-            var e = (UpdatePWObjectEventArgs)data;
+            object[] arrItem = (object[])data;
+            var e = (UpdatePWObjectEventArgs)arrItem[0];
 
-            StartExport(e.PWObject,e.m_ExistingLoggingFunction,e.m_NewData, false);
+            // Under the lock that renames, removals and settings changes take, so none of them
+            // changes the plug-in, its action or AutoExportObjects during the export.
+            lock (this)
+            {
+                if (m_objFileFormatPlugIn != null)
+                {
+                    m_objFileFormatPlugIn.FileActionProperty = (FileAction)arrItem[1];
+                }
+                StartExport(e.PWObject,e.m_ExistingLoggingFunction,e.m_NewData, false);
+            }
 
 		}
 
@@ -769,7 +784,7 @@ namespace DalleRex.Export
 					}
                 }
 			}
-			if (!m_objFileFormatPlugIn.CanExportAll)
+			if ((m_objFileFormatPlugIn != null) && (!m_objFileFormatPlugIn.CanExportAll))
 			{
 				SaveSettings();
 			}
@@ -815,33 +830,37 @@ namespace DalleRex.Export
 		    // when absent.
 		    TextEncoding = Encoding.GetEncoding(objConfigFile.GetString("AutoExport", "encoding", Encoding.Default.HeaderName));
 			// Tracked objects are rebuilt from the file, not merged with the ones already held.
-			AutoExportObjects.Clear();
-			XmlNodeList objNodeList = objConfigFile.GetXMLChildNodes("AutoExport");
-			if (objNodeList != null)
+			// Under the lock that the export worker takes while it reads the tracked objects.
+			lock (this)
 			{
-				foreach (XmlElement objElement in objNodeList)
+				AutoExportObjects.Clear();
+				XmlNodeList objNodeList = objConfigFile.GetXMLChildNodes("AutoExport");
+				if (objNodeList != null)
 				{
-					XmlAttribute objAttribute = objElement.Attributes["type"];
-					if (objAttribute != null)
+					foreach (XmlElement objElement in objNodeList)
 					{
-						// Enum.Parse throws if the stored type name is not an ObjectType member.
-						ObjectType enObjectType = (ObjectType) Enum.Parse(typeof(ObjectType), objAttribute.Value);
-                        AutoExportObject objParentAutoExportObject = null;
-						objAttribute = objElement.Attributes["parentName"];
+						XmlAttribute objAttribute = objElement.Attributes["type"];
 						if (objAttribute != null)
 						{
-							// Only the parent's name is stored. The parent type is inferred: a
-							// folder for logger files, otherwise a site.
-							objParentAutoExportObject = new AutoExportObject(
-								objAttribute.Value,
-                                (enObjectType == ObjectType.LoggerFile) ? ObjectType.FileFolder : ObjectType.Site);
+							// Enum.Parse throws if the stored type name is not an ObjectType member.
+							ObjectType enObjectType = (ObjectType) Enum.Parse(typeof(ObjectType), objAttribute.Value);
+                            AutoExportObject objParentAutoExportObject = null;
+							objAttribute = objElement.Attributes["parentName"];
+							if (objAttribute != null)
+							{
+								// Only the parent's name is stored. The parent type is inferred: a
+								// folder for logger files, otherwise a site.
+								objParentAutoExportObject = new AutoExportObject(
+									objAttribute.Value,
+                                    (enObjectType == ObjectType.LoggerFile) ? ObjectType.FileFolder : ObjectType.Site);
+							}
+							objAttribute = objElement.Attributes["description"];
+							AutoExportObjects.Add(
+								new AutoExportObject(
+								(objAttribute != null) ? objAttribute.Value : "",
+								enObjectType,
+								objParentAutoExportObject));
 						}
-						objAttribute = objElement.Attributes["description"];
-						AutoExportObjects.Add(
-							new AutoExportObject(
-							(objAttribute != null) ? objAttribute.Value : "",
-							enObjectType,
-							objParentAutoExportObject));
 					}
 				}
 			}
@@ -937,8 +956,9 @@ namespace DalleRex.Export
 		}
 
 		/// <summary>
-		/// Worker loop: takes queued event args and exports them one at a time on this thread. A
-		/// null result is ignored, and the loop ends once m_Exit becomes true.
+		/// Worker loop: takes queued event args, each with its action, and exports them one at a
+		/// time on this thread. A null result is ignored, and the loop ends once m_Exit becomes
+		/// true.
 		/// </summary>
 		void ExportDataArrived()
 		{

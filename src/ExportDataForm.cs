@@ -247,13 +247,16 @@ namespace DalleRex.Export
 				// Each read of this property builds a new panel and replaces the one held in the
 				// field.
 				m_objProgressStatusBarPanel=new PWStatusBarPanel();
-				StatusBar objStatusBar=new StatusBar();
-				m_objProgressStatusBarPanel.Text=resourceManager.GetString("srDragDropExport");
-				// The width is the measured text width plus 4 pixels, so the hint fits without
-				// being clipped.
-				m_objProgressStatusBarPanel.Width=(int)objStatusBar.CreateGraphics().MeasureString(
-					m_objProgressStatusBarPanel.Text, 
-					objStatusBar.Font).Width+4;
+				using (StatusBar objStatusBar=new StatusBar())
+				using (Graphics objGraphics=objStatusBar.CreateGraphics())
+				{
+					m_objProgressStatusBarPanel.Text=resourceManager.GetString("srDragDropExport");
+					// The width is the measured text width plus 4 pixels, so the hint fits without
+					// being clipped.
+					m_objProgressStatusBarPanel.Width=(int)objGraphics.MeasureString(
+						m_objProgressStatusBarPanel.Text, 
+						objStatusBar.Font).Width+4;
+				}
 
 				return new PWStatusBarPanel[]{m_objProgressStatusBarPanel};
 			}
@@ -437,9 +440,9 @@ namespace DalleRex.Export
 		private PWObject HasData(PWObject a_objPWObject, object a_eObjectType)
 		{
 			ObjectType objType =(ObjectType)a_eObjectType;
-			// ObjectType is tested as flags, and the object must carry every requested flag. For
-			// example, a request of A|B against an object of type A alone gives null.
-			if (((ObjectType)a_objPWObject.DataObjectType & objType)!=objType)
+			// ObjectType is tested as flags, and the object's type must be one of the requested
+			// flags. For example, a request of A|B against an object of type A gives the object.
+			if (((ObjectType)a_objPWObject.DataObjectType & objType)==0)
 				return null;
 			return a_objPWObject;
 		}

@@ -1,6 +1,6 @@
 // Stand-ins for the export formats that the host hands to its plug-ins (IPlugInFileFormat), which can't be had:
 // TextFileFormat writes a text file of readings per channel for the objects it is given; MirrorFormat keeps the
-// whole database exported, one file a channel, following removals and renames.
+// whole database exported, one file a channel or event collection, following removals and renames.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,7 +25,7 @@ namespace DalleRex.Host
 		public abstract string DisplayName { get; }
 		public abstract bool CanExportAll { get; }
 		public virtual bool EnableAdvancedExportOptions { get { return false; } }
-		public ObjectType SupportedObjectTypes { get { return ObjectType.ChannelFile; } }
+		public virtual ObjectType SupportedObjectTypes { get { return ObjectType.ChannelFile; } }
 		public FileAction FileActionProperty { get; set; }
 		public string OutputPath { get; set; }
 		public Encoding TextEncoding { get; set; }
@@ -179,6 +179,7 @@ namespace DalleRex.Host
 		public override string FormatID { get { return "MIRROR"; } }
 		public override string DisplayName { get { return "Mirror of the Database"; } }
 		public override bool CanExportAll { get { return true; } }
+		public override ObjectType SupportedObjectTypes { get { return ObjectType.ChannelFile | ObjectType.EventDataCollection; } }
 
 		public override int ExportObject(PWObject objPWObject, IPlugBI objPlugIn)
 		{

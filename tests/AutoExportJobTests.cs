@@ -170,6 +170,32 @@ namespace DalleRex.Tests
 		}
 
 		[Fact]
+		public void WithTheFormatNoLongerLoadedArrivalsAndRemovalsAreSkippedAndTheWorkerGoesOn()
+		{
+			string strFolder = Harness.NewFolder();
+			Track("GONE", strFolder, Find("Site A", ObjectType.Site));
+			m_objHost.AddNewData(Find("Flow 1", ObjectType.ChannelFile));
+			m_objHost.DataBase.Remove(Find("Level 2", ObjectType.ChannelFile));
+			Thread.Sleep(200);
+			Auto.Format = "TEXTFILE";
+			m_objHost.AddNewData(Find("Flow 1", ObjectType.ChannelFile));
+			Harness.WaitFor(delegate { return File.Exists(Path.Combine(strFolder, "Site A - Flow 1.txt")); });
+		}
+
+		[Fact]
+		public void QueuedArrivalIsExportedWithItsOwnActionAfterALaterRemoval()
+		{
+			string strFolder = Harness.NewFolder();
+			Auto.Format = "MIRROR";
+			Auto.Path = strFolder;
+			Auto.Enabled = true;
+			m_objHost.AddNewData(Find("Flow 1", ObjectType.ChannelFile));
+			// The removal saves the settings, which starts the worker on the queued arrival.
+			m_objHost.DataBase.Remove(Find("Level 3", ObjectType.ChannelFile));
+			Harness.WaitFor(delegate { return File.Exists(Path.Combine(strFolder, "Site A - Flow 1.txt")); });
+		}
+
+		[Fact]
 		public void MissingFolderIsCreatedAndOneThatCannotBeWrittenIsReported()
 		{
 			string strFolder = Path.Combine(Harness.NewFolder(), "new");

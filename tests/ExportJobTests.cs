@@ -77,10 +77,11 @@ namespace DalleRex.Tests
 		}
 
 		[Fact]
-		public void FormatsWithoutTheListedDataAreNotOffered()
+		public void OnlyFormatsSupportingOneOfTheListedTypesAreOffered()
 		{
 			ExportDataForm frmExport = OpenFromContextMenu(Find("Alarms 3", ObjectType.EventDataCollection));
-			Assert.Empty(Harness.Find<ComboBox>(frmExport, "cmbNative").Items);
+			Assert.Equal("MIRROR", ((IPlugInFileFormat)Harness.Find<ComboBox>(frmExport, "cmbNative").Items[0]).FormatID);
+			Assert.Single(Harness.Find<ComboBox>(frmExport, "cmbNative").Items);
 		}
 
 		[Fact]
