@@ -230,7 +230,7 @@ namespace DalleRex.Export
 
 		IPlugBI IPlugInForm.SourcePlugIn
 		{
-			get {return (IPlugBI)m_objSourcePlugIn;}
+			get {return m_objSourcePlugIn;}
 		}
 
 		bool IPlugInForm.CloseAfterCreate
@@ -361,7 +361,7 @@ namespace DalleRex.Export
 									m_objAutoExportInterface.m_objFileFormatPlugIn.FileActionProperty = FileAction.AutoExportAddRemValue;
 									m_objAutoExportInterface.m_objFileFormatPlugIn.OutputPath = m_objAutoExportInterface.Path;
 									m_objAutoExportInterface.m_objFileFormatPlugIn.TextEncoding = m_objAutoExportInterface.TextEncoding;
-									m_objAutoExportInterface.m_objFileFormatPlugIn.ExportAll(m_objDataBase.RootPWObject, m_objAutoExportInterface as IPlugBI);
+									m_objAutoExportInterface.m_objFileFormatPlugIn.ExportAll(m_objDataBase.RootPWObject, m_objAutoExportInterface);
 								}
 
 								this.Close();
@@ -505,7 +505,6 @@ namespace DalleRex.Export
 
 		private void AutoExportForm_Closed(object sender, System.EventArgs e)
 		{
-			IPlugBI m_objSourcePlugIn = ((IPlugInForm)this).SourcePlugIn;
 		}
 
 		private void btnCancel_Click(object sender, System.EventArgs e)
@@ -686,7 +685,7 @@ namespace DalleRex.Export
         /// </summary>
         public IPlugInFileFormat[] GetAvailableFileFormats()
         {
-            ArrayList arlExportPlugIns = (m_objSourcePlugIn as AutoExportInterface).m_arlExportPlugIns;
+            ArrayList arlExportPlugIns = m_objAutoExportInterface.m_arlExportPlugIns;
             int iIndex = 0;
             IPlugInFileFormat[] arrayPlugInFileFormats = new IPlugInFileFormat[arlExportPlugIns.Count];
 
@@ -744,7 +743,6 @@ namespace DalleRex.Export
 
 				if (objObjectGroup != null)
 				{
-					PWObject site = DataBaseLibrary.DataBase.GetAssociatedSite(a_objPWObject);
 					bool isSERCK = false;
 					// Needs 5+ characters: the first two must be 1–99 and the next three 1–255.
 					// For example, "07123" gives 7 and 123 and passes, while "07300" fails.

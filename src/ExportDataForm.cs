@@ -442,7 +442,7 @@ namespace DalleRex.Export
 			ObjectType objType =(ObjectType)a_eObjectType;
 			// ObjectType is tested as flags, and the object's type must be one of the requested
 			// flags. For example, a request of A|B against an object of type A gives the object.
-			if (((ObjectType)a_objPWObject.DataObjectType & objType)==0)
+			if ((a_objPWObject.DataObjectType & objType)==0)
 				return null;
 			return a_objPWObject;
 		}

@@ -79,7 +79,7 @@ namespace DalleRex.Export
 
 			if (lPlugInFormID == FormID.ExportData)
 			{
-				objFormResult = new ExportDataForm((IPlugBI)this, (CommonData.PWObject)objData);
+				objFormResult = new ExportDataForm(this, (CommonData.PWObject)objData);
 			}
 
 			return objFormResult;
@@ -98,7 +98,7 @@ namespace DalleRex.Export
                 case "sentpwobject":
 
                     // The 'as' cast yields null if the host returns a different form type.
-                    ExportDataForm ExportDataForm = m_objHost.CreatePlugInForm((IPlugBI)this, (int)FormID.ExportData, (CommonData.PWObject)a_objPlugCommand.ArgIn,
+                    ExportDataForm ExportDataForm = m_objHost.CreatePlugInForm(this, (int)FormID.ExportData, (CommonData.PWObject)a_objPlugCommand.ArgIn,
                         PlugInFormFlags.None) as ExportDataForm;
                     ExportDataForm.AddItem((CommonData.PWObject)a_objPlugCommand.ArgIn);
                     blnResult = true;
@@ -139,7 +139,7 @@ namespace DalleRex.Export
 			{
 				// A new item and handler are built on each read, so handlers are never shared
 				// between menus.
-				PWMenuItem	objMenuRoot = new PWMenuItem(resourceManager.GetString("srExportData"), resourceManager.GetString("srImportExport"), (IPlugBI)this);
+				PWMenuItem	objMenuRoot = new PWMenuItem(resourceManager.GetString("srExportData"), resourceManager.GetString("srImportExport"), this);
 				objMenuRoot.Click += new System.EventHandler(mnuExport_Click);
 
 				return new PWMenuItem[]{ objMenuRoot };
@@ -148,7 +148,7 @@ namespace DalleRex.Export
 
 		PWContextMenuItem[] IPlugBI.ContextMenuItems(string a_strLoggerFamily, CommonData.PWObject objPWObject)
 		{
-			return new PWContextMenuItem[] { new PWContextMenuItem(resourceManager.GetString("srExportData"), CommonData.ObjectType.ePlugInData, (IPlugBI)this)};
+			return new PWContextMenuItem[] { new PWContextMenuItem(resourceManager.GetString("srExportData"), CommonData.ObjectType.ePlugInData, this)};
 		}
 
 		PWTabPage[] IPlugBI.PropertyPages
@@ -172,7 +172,7 @@ namespace DalleRex.Export
 			{
 				if (sender != null)
 				{
-					m_objHost.CreatePlugInForm((IPlugBI)this, (int)FormID.ExportData, null, PlugInFormFlags.None);
+					m_objHost.CreatePlugInForm(this, (int)FormID.ExportData, null, PlugInFormFlags.None);
 				}
 			}
 			catch (Exception exc)
