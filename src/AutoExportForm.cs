@@ -290,7 +290,7 @@ namespace DalleRex.Export
 		{
 			bool blnContinue = true;
 
-			Cursor objNewCursor = Cursor.Current;
+			Cursor objSavedCursor = Cursor.Current;
 			Cursor.Current = Cursors.WaitCursor;
 
 			// Check format
@@ -412,7 +412,7 @@ namespace DalleRex.Export
 				this.ShowError(objException);
 			}
 
-			Cursor.Current = objNewCursor;
+			Cursor.Current = objSavedCursor;
 		}
 
 		/// <summary>
@@ -422,7 +422,7 @@ namespace DalleRex.Export
 		/// </summary>
 		private void AutoExportForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			Cursor objNewCursor = Cursor.Current;
+			Cursor objSavedCursor = Cursor.Current;
 			Cursor.Current = Cursors.WaitCursor;
 
 			if (!this.chkEnabled.Checked)
@@ -454,7 +454,7 @@ namespace DalleRex.Export
 				}
 			}
 
-			Cursor.Current = objNewCursor;
+			Cursor.Current = objSavedCursor;
 		}		
 		#endregion
 
@@ -534,19 +534,19 @@ namespace DalleRex.Export
 				{
 					foreach(AutoExportObject objAutoExportObject in m_objAutoExportInterface.AutoExportObjects)
 					{
-						PWObject objPWObject = null;
+						PWObject objParentPWObject = null;
 						if (objAutoExportObject.Parent != null)
 						{
-							objPWObject = m_objDataBase.FindObject(objAutoExportObject.Parent.Name, objAutoExportObject.Parent.ObjectType,
+							objParentPWObject = m_objDataBase.FindObject(objAutoExportObject.Parent.Name, objAutoExportObject.Parent.ObjectType,
 								null, false);
 						}
 
-						PWObject objPWObject2 = m_objDataBase.FindObject(objAutoExportObject.Name, objAutoExportObject.ObjectType, 
-							objPWObject, false);
-						if (objPWObject2 != null)
+						PWObject objPWObject = m_objDataBase.FindObject(objAutoExportObject.Name, objAutoExportObject.ObjectType, 
+							objParentPWObject, false);
+						if (objPWObject != null)
 						{
 							// The second argument is always false inside this branch.
-							samRange.AddItem(objPWObject2, m_objAutoExportInterface.m_objFileFormatPlugIn.CanExportAll);
+							samRange.AddItem(objPWObject, m_objAutoExportInterface.m_objFileFormatPlugIn.CanExportAll);
 						}
 						else
 						{
@@ -658,12 +658,12 @@ namespace DalleRex.Export
 			}
 		}
 
-		private void CheckAutoExportOn(bool a_chkEnabled)
+		private void CheckAutoExportOn(bool a_blnEnabled)
 		{
-			this.cmbNative.Enabled = a_chkEnabled;
-			btnFilename.Enabled = a_chkEnabled;
-			this.txtPath.Enabled = a_chkEnabled;
-			this.cmbEncoding.Enabled = a_chkEnabled;
+			this.cmbNative.Enabled = a_blnEnabled;
+			btnFilename.Enabled = a_blnEnabled;
+			this.txtPath.Enabled = a_blnEnabled;
+			this.cmbEncoding.Enabled = a_blnEnabled;
 		}
 
 		/// <summary>

@@ -147,7 +147,7 @@ namespace DalleRex.Export
             // Set m_Exit before disposing the queue so the worker loop ends rather than waiting
             // for another item.
             m_Exit = true;
-            queueExport.Dispose1();
+            queueExport.Dispose();
 
             if (m_objDatabase != null)
             {
@@ -214,15 +214,15 @@ namespace DalleRex.Export
 		{
 			get 
 			{
-				PWMenuItem mnuMyDataExportMenu = new PWMenuItem(resourceManager.GetString("srAutoImportMenu"), 
+				PWMenuItem mnuAutoExportMenu = new PWMenuItem(resourceManager.GetString("srAutoImportMenu"), 
 					resourceManager.GetString("srImportExport"),
 					this);
 							
 				// Hook up the event handler to the menu you just created
 				// This is how your code knows the menu item is clicked
-				mnuMyDataExportMenu.Click += new EventHandler(mnuAutoExportClick);
+				mnuAutoExportMenu.Click += new EventHandler(mnuAutoExportClick);
 								 
-				PWMenuItem[] mnuItems = new PWMenuItem[] { mnuMyDataExportMenu };
+				PWMenuItem[] mnuItems = new PWMenuItem[] { mnuAutoExportMenu };
 				return mnuItems;
 			}
 		}
@@ -355,7 +355,7 @@ namespace DalleRex.Export
 
         }
 
-		#region objDatabase_OnVirtualOutputDatabaseStartEventHandler
+		#region objDatabase_OnBuildDatabaseStartEventHandler
 
 		private void objDatabase_OnBuildDatabaseStartEventHandler(object sender, DataBaseBuildEventArgs e)
 		{

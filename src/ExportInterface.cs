@@ -98,9 +98,9 @@ namespace DalleRex.Export
                 case "sentpwobject":
 
                     // The 'as' cast yields null if the host returns a different form type.
-                    ExportDataForm ExportDataForm = m_objHost.CreatePlugInForm(this, (int)FormID.ExportData, (CommonData.PWObject)a_objPlugCommand.ArgIn,
+                    ExportDataForm objExportDataForm = m_objHost.CreatePlugInForm(this, (int)FormID.ExportData, (CommonData.PWObject)a_objPlugCommand.ArgIn,
                         PlugInFormFlags.None) as ExportDataForm;
-                    ExportDataForm.AddItem((CommonData.PWObject)a_objPlugCommand.ArgIn);
+                    objExportDataForm.AddItem((CommonData.PWObject)a_objPlugCommand.ArgIn);
                     blnResult = true;
                     break;
 

@@ -43,7 +43,7 @@ namespace DalleRex.CommonLib
 		/// <summary>
 		/// Releases every waiting Get.
 		/// </summary>
-		public void Dispose1()
+		public void Dispose()
 		{
 			lock (m_objQueue)
 			{
