@@ -9,7 +9,7 @@ namespace DalleRex.Export
 		/// sets both.
 		/// </summary>
 		public DateTime StartTime=new DateTime (2099,1,1,0,0,0,0);
-		public DateTime EndTime=new DateTime (0);
+		public DateTime EndTime=DateTime.MinValue;
 		public string Description="";
 
 		public AutoExportLoggingFunction(string strDescription)
