@@ -27,7 +27,6 @@ namespace DalleRex.Export
 		static System.Resources.ResourceManager resourceManager = new System.Resources.ResourceManager("Export.Language", System.Reflection.Assembly.GetExecutingAssembly());
 		private System.Windows.Forms.GroupBox groupBox1;
 		private PWStatusBarPanel m_objProgressStatusBarPanel;
-		private System.Windows.Forms.StatusBar m_objStatusBar;
 		private SamRange.SampleGridControl samRange;
 		private System.Windows.Forms.ComboBox cmbNative;
 		private System.Windows.Forms.Label label1;
@@ -247,17 +246,16 @@ namespace DalleRex.Export
             {
                 // A new panel is created on each read.
                 m_objProgressStatusBarPanel = new PWStatusBarPanel();
-                m_objStatusBar = new StatusBar();
 
                 m_objProgressStatusBarPanel.Text = resourceManager.GetString("srDragDropAutoExport");
                 // Width is the measured localised text plus 4 pixels, e.g. 120 px of text gives
                 // 124. The status bar and its Graphics serve only to measure, and are released.
-                using (Graphics objGraphics = m_objStatusBar.CreateGraphics())
+                using (StatusBar objStatusBar = new StatusBar())
+                using (Graphics objGraphics = objStatusBar.CreateGraphics())
                 {
                     m_objProgressStatusBarPanel.Width = (int)objGraphics.MeasureString(m_objProgressStatusBarPanel.Text,
-                        m_objStatusBar.Font).Width + 4;
+                        objStatusBar.Font).Width + 4;
                 }
-                m_objStatusBar.Dispose();
 
                 return new PWStatusBarPanel[] { m_objProgressStatusBarPanel};
             }
